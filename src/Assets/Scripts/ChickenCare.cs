@@ -221,7 +221,7 @@ public sealed class ChickenCare : MonoBehaviour {
         if(!MeltatixHUD.Modal && farmer && Near(farmer.transform) && UnityEngine.InputSystem.Keyboard.current!=null && UnityEngine.InputSystem.Keyboard.current.lKey.wasPressedThisFrame)
         {
             var catcher=farmer.GetComponent<FarmerChickenCatching>(); var box=farmer.GetComponent<FarmerShippingBox>();
-            if(catcher && catcher.enabled && (!box || !box.Load(this))) Status="Pack a box using the enclosure book. Truck must be parked with space.";
+            if(catcher && catcher.enabled && (box && box.HasBox ? !box.Load(this) : !catcher.TryLoadTruck(this))) Status="Pack a box using the enclosure book. Truck must be parked with space.";
         }
     }
     void OnGUI()

@@ -184,7 +184,19 @@ namespace Meltatix
             catch { return null; }
         }
 
-        private Data ReadLegacy(string path) => null;
+        private Data ReadLegacy(string path)
+        {
+            try
+            {
+                if (!File.Exists(path) || new FileInfo(path).Length > 8388608L) return null;
+                var e = JsonUtility.FromJson<Envelope>(File.ReadAllText(path));
+                if (Hash(e.payload) != e.hash) return null;
+                var d = JsonUtility.FromJson<Data>(e.payload);
+                Validate(d);
+                return d;
+            }
+            catch { return null; }
+        }
 
         private bool TryRead(out Data data)
         {

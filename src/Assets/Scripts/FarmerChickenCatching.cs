@@ -174,7 +174,14 @@ namespace Meltatix
             return caught;
         }
 
-        public bool CollectForSale(FarmChickenResident resident) => false;
+        public bool CollectForSale(FarmChickenResident resident)
+        {
+            if ((GetComponent<FarmerSupplies>() && GetComponent<FarmerSupplies>().Busy) ||
+                (GetComponent<FarmerShippingBox>() && GetComponent<FarmerShippingBox>().HasBox) ||
+                (GetComponent<FarmerWaterBucket>() && GetComponent<FarmerWaterBucket>().Carrying) ||
+                !resident.Home.NearEntrance(transform)) return false;
+            return AttachBird(resident.GetComponent<WildChickenAgent>());
+        }
 
         bool AttachBird(WildChickenAgent bird)
         {

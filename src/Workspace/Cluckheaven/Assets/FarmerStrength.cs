@@ -17,7 +17,15 @@ namespace Meltatix
         readonly HashSet<string> paidDeliveries = new HashSet<string>();
         FarmSaveProfile profile;
 
-        public int RewardDelivery(WildChickenAgent bird) { return 0; }
+        public int RewardDelivery(WildChickenAgent bird)
+        {
+            if (bird.deliveryRewardClaimed) return 0;
+            bird.deliveryRewardClaimed = true;
+            int amount = bird.fierce ? forestDeliveryCoins : normalDeliveryCoins;
+            coins += amount;
+            Save();
+            return amount;
+        }
         public int BoxCapacity { get { return boxLevel <= 0 ? 3 : boxLevel == 1 ? 5 : 8; } }
         public int BoxUpgradeCost { get { return boxLevel == 0 ? 50 : 100; } }
         // Free upgrades are refused; purchases always deduct coins.
