@@ -1,0 +1,42 @@
+// Stand-in for Unity's AnimationCurve and Keyframe: keys evaluated by cubic Hermite interpolation, clamped outside the key range.
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Keyframe
+    {
+        public float time { get; set; }
+        public float value { get; set; }
+        public float inTangent { get; set; }
+        public float outTangent { get; set; }
+        public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = 0f; outTangent = 0f; }
+    }
+
+    [Serializable]
+    public class AnimationCurve
+    {
+        Keyframe[] m_Keys;
+        public AnimationCurve(params Keyframe[] keys)
+        {
+            m_Keys = (Keyframe[])(keys ?? Array.Empty<Keyframe>()).Clone();
+            Array.Sort(m_Keys, (a, b) => a.time.CompareTo(b.time));
+        }
+
+        public float Evaluate(float time)
+        {
+            int n = m_Keys.Length;
+            if (n == 0) return 0f;
+            if (time <= m_Keys[0].time) return m_Keys[0].value;
+            if (time >= m_Keys[n - 1].time) return m_Keys[n - 1].value;
+            int i = 1;
+            while (m_Keys[i].time < time) i++;
+            Keyframe k0 = m_Keys[i - 1], k1 = m_Keys[i];
+            float dt = k1.time - k0.time;
+            if (dt <= 0f || float.IsInfinity(k0.outTangent) || float.IsInfinity(k1.inTangent)) return k0.value;
+            float s = (time - k0.time) / dt, s2 = s * s, s3 = s2 * s;
+            return (2f * s3 - 3f * s2 + 1f) * k0.value + (s3 - 2f * s2 + s) * dt * k0.outTangent
+                 + (-2f * s3 + 3f * s2) * k1.value + (s3 - s2) * dt * k1.inTangent;
+        }
+    }
+}
