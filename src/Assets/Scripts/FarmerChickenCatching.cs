@@ -69,7 +69,7 @@ namespace Meltatix
 
         /// Escape progress 0..1 per hand slot 0/1 for the shared warning meter.
         public float EscapeProgress(int slot) =>
-            slot >= 0 && slot < 2 ? escapeProgress[slot] : 0f;
+            slot >= 0 && slot < 2 && held[slot] ? escapeProgress[slot] : 0f;
 
         public WildChickenAgent SavedHeld(int slot) => held[slot];
 
