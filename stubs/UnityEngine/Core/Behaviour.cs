@@ -20,8 +20,6 @@ namespace UnityEngine
     {
         internal int m_Routines;
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartRoutine(this, routine);
-        public void StopCoroutine(Coroutine routine) => Engine.StopRoutine(routine);
-        public void StopAllCoroutines() => Engine.StopRoutines(this);
     }
 
     public class ScriptableObject : Object

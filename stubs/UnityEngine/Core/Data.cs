@@ -15,7 +15,6 @@ namespace UnityEngine
 
         public static float GetFloat(string key, float defaultValue) => D.TryGetValue(key, out var v) && v is float or int ? Convert.ToSingle(v) : defaultValue;
         public static int GetInt(string key, int defaultValue = 0) => D.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static bool HasKey(string key) => D.ContainsKey(key);
         public static void SetFloat(string key, float value) => D[key] = value;
         public static void SetInt(string key, int value) => D[key] = value;
 

@@ -367,7 +367,6 @@ namespace UnityEngine
             return co;
         }
 
-        internal static void StopRoutine(Coroutine co) { if (co != null && !co.m_Done) Finish(co); }
 
         internal static void StopRoutines(MonoBehaviour mb)
         {

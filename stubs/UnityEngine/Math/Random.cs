@@ -1,4 +1,4 @@
-// Stand-in for Unity's Random: one seedable generator (InitState; reset by the engine) behind Unity's Random API.
+// Stand-in for Unity's Random: one seeded generator (reset by the engine) behind Unity's Random API.
 using System;
 
 namespace UnityEngine
@@ -9,7 +9,6 @@ namespace UnityEngine
         static System.Random rng = new System.Random(DefaultSeed);
 
         internal static void Reset() => rng = new System.Random(DefaultSeed);
-        public static void InitState(int seed) => rng = new System.Random(seed);
 
         public static float value => (float)(rng.Next(0, 16777217) / 16777216.0);
         public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * value;

@@ -16,6 +16,8 @@ namespace UnityEngine
             set => System.Array.Resize(ref points, System.Math.Max(0, value));
         }
 
+        public Vector3 GetPosition(int index) => points[index];
+
         public void SetPositions(Vector3[] positions)
         {
             if (positions == null) return;

@@ -47,6 +47,9 @@ namespace UnityEngine
         public void SetTexture(string name, Texture value) => values[name] = value;
         public void SetVectorArray(string name, Vector4[] values) => this.values[name] = (Vector4[])values?.Clone();
 
+        public Texture GetTexture(string name) => values.TryGetValue(name, out var v) ? v as Texture : null;
+        public Vector4[] GetVectorArray(string name) => values.TryGetValue(name, out var v) ? (Vector4[])(v as Vector4[])?.Clone() : null;
+
         internal void CopyFrom(MaterialPropertyBlock other)
         {
             values.Clear();

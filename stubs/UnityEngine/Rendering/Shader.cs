@@ -45,6 +45,10 @@ namespace UnityEngine
         public static void SetGlobalInt(int nameID, int value) => globals[nameID] = value;
         public static void SetGlobalVectorArray(int nameID, Vector4[] values) => globals[nameID] = (Vector4[])values?.Clone();
 
+        public static Vector4 GetGlobalVector(string name) => globals.TryGetValue(PropertyToID(name), out var v) && v is Vector4 x ? x : default;
+        public static int GetGlobalInt(string name) => globals.TryGetValue(PropertyToID(name), out var v) && v is int x ? x : 0;
+        public static Vector4[] GetGlobalVectorArray(string name) => globals.TryGetValue(PropertyToID(name), out var v) ? (Vector4[])(v as Vector4[])?.Clone() : null;
+
         internal static void ClearAll() { found.Clear(); globals.Clear(); }
     }
 }

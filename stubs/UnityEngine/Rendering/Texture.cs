@@ -41,6 +41,9 @@ namespace UnityEngine
             System.Array.Copy(colors, pixels, colors.Length);
         }
 
+        public Color GetPixel(int x, int y) => pixels[Wrap(y, h) * w + Wrap(x, w)];
+        int Wrap(int v, int n) => wrapMode == TextureWrapMode.Repeat ? (v % n + n) % n : System.Math.Clamp(v, 0, n - 1);
+
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
     }
 }

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace UnityEngine.UIElements
 {
-    public sealed class PaintedPath
+    internal sealed class PaintedPath
     {
         public VisualElement element; public bool fill, closed; public Color color; public float lineWidth; public Vector2[] points;
     }
@@ -14,8 +14,6 @@ namespace UnityEngine.UIElements
     public static class UIDriver
     {
         internal static readonly List<PaintedPath> painted = new List<PaintedPath>();
-
-        public static List<PaintedPath> Painted() => new List<PaintedPath>(painted);
 
         public static List<string> DisplayedText()
         {
