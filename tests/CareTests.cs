@@ -12,7 +12,7 @@ namespace Cluckheaven.Tests
         public void HousedChickenWithFullFeedAndWaterReachesHealthyThenPremium()
         {
             using var game = new Game();
-            var pen = Game.FindAll<ChickenEnclosure>().First(p => p.housing == ChickenEnclosure.Housing.OpenPen);
+            var pen = Game.Pen(ChickenEnclosure.Housing.OpenPen);
             var care = Game.Find<WildChickenAgent>().gameObject.AddComponent<ChickenCare>();
             pen.RefillFeed(); pen.RefillWater();
             Assert.Equal(1, care.Grade);
@@ -28,7 +28,7 @@ namespace Cluckheaven.Tests
         public void HousedChickenInAnEmptyPenLosesGradeAndPrice()
         {
             using var game = new Game();
-            var pen = Game.FindAll<ChickenEnclosure>().First(p => p.housing == ChickenEnclosure.Housing.OpenPen);
+            var pen = Game.Pen(ChickenEnclosure.Housing.OpenPen);
             var bird = Game.Find<WildChickenAgent>();
             var farmer = Game.Find<FarmerMovement>().transform;
             farmer.position = pen.entry.position;
@@ -52,7 +52,7 @@ namespace Cluckheaven.Tests
         public void GradeNeedsCareTimeAndConditionPriceFollowsConditionAndFreeRangeAndCareStopsInTransit()
         {
             using var game = new Game();
-            var cage = Game.FindAll<ChickenEnclosure>().First(p => p.housing == ChickenEnclosure.Housing.CoveredCage);
+            var cage = Game.Pen(ChickenEnclosure.Housing.CoveredCage);
             var care = Game.Find<WildChickenAgent>().gameObject.AddComponent<ChickenCare>();
             care.food = care.water = care.comfort = 1f;
             Assert.Equal((1, 10), (care.Grade, care.Price));

@@ -10,24 +10,6 @@ namespace Cluckheaven.Tests
     {
         static FarmerChickenCatching Farmer => Game.Find<FarmerChickenCatching>();
         static WildChickenPopulation Meadow => Game.FindAll<WildChickenPopulation>().First(p => !p.forestPopulation);
-        static ChickenEnclosure Pen(ChickenEnclosure.Housing housing) => Game.FindAll<ChickenEnclosure>().First(p => p.housing == housing);
-
-        // Brings a free meadow chicken right in front of the farmer, with its panic hop switched off.
-        static WildChickenAgent Beside(Component farmer)
-        {
-            var bird = Game.FindAll<WildChickenAgent>().First(b => b.isActiveAndEnabled && !b.fierce && b.Owner);
-            bird.extraHopChance = 0;
-            bird.Owner.escapeFlightChance = 0;
-            bird.transform.position = farmer.transform.position + farmer.transform.forward;
-            return bird;
-        }
-
-        static WildChickenAgent Catch(Game game, Component farmer)
-        {
-            var bird = Beside(farmer);
-            game.Press("e");
-            return bird;
-        }
 
         [Fact]
         public void MeadowFillsToMaxWildOnTheGroundAwayFromPensAndHouseAndACaughtBirdIsReplaced()
@@ -46,7 +28,7 @@ namespace Cluckheaven.Tests
                 Assert.DoesNotContain(Game.FindAll<ChickenEnclosure>(), pen => pen.ContainsXZ(at, .5f));
             }
             meadow.respawnSeconds = 2f;
-            Assert.True(Catch(game, Farmer).IsCaught);
+            Assert.True(game.Catch(Farmer).IsCaught);
             Assert.Equal(meadow.maxWild - 1, meadow.WildCount);
             game.Wait(1.8f);
             Assert.Equal(meadow.maxWild - 1, meadow.WildCount);
@@ -60,13 +42,13 @@ namespace Cluckheaven.Tests
         {
             using var game = new Game();
             var farmer = Farmer;
-            var first = Catch(game, farmer);
+            var first = game.Catch(farmer);
             Assert.True(first.IsCaught);
             Assert.Equal(1, FarmQuests.Instance.Step);
             game.Wait(.3f);
             Assert.True(Game.Shows("Catch your first chicken complete"));
-            var second = Catch(game, farmer);
-            var third = Catch(game, farmer);
+            var second = game.Catch(farmer);
+            var third = game.Catch(farmer);
             Assert.Equal(2, farmer.HeldCount);
             Assert.False(third.IsCaught);
             Assert.Contains("Both hands are full", farmer.CurrentMessage);
@@ -96,10 +78,10 @@ namespace Cluckheaven.Tests
         {
             using var game = new Game();
             var farmer = Farmer;
-            var pen = Pen(ChickenEnclosure.Housing.OpenPen);
+            var pen = Game.Pen(ChickenEnclosure.Housing.OpenPen);
             farmer.transform.position = pen.entry.position;
-            Catch(game, farmer);
-            Catch(game, farmer);
+            game.Catch(farmer);
+            game.Catch(farmer);
             game.Press("f", 2.5f);
             Assert.Equal(2, farmer.HeldCount);
             game.Press("f", 3.1f);
@@ -109,7 +91,7 @@ namespace Cluckheaven.Tests
             Assert.Equal(2, FarmQuests.Instance.Step);
 
             pen.capacity = 2;
-            Catch(game, farmer);
+            game.Catch(farmer);
             game.Press("f", 3.1f);
             Assert.Equal(1, farmer.HeldCount);
             Assert.Equal(2, pen.Count);
@@ -138,7 +120,7 @@ namespace Cluckheaven.Tests
         {
             using var game = new Game();
             var farmer = Farmer.transform;
-            var pen = Pen(ChickenEnclosure.Housing.CoveredCage);
+            var pen = Game.Pen(ChickenEnclosure.Housing.CoveredCage);
             var birds = Meadow.GetComponentsInChildren<WildChickenAgent>().Take(3).ToArray();
             farmer.position = pen.entry.position;
             Assert.False(pen.Admit(birds[0], farmer));
@@ -167,22 +149,22 @@ namespace Cluckheaven.Tests
             using var game = new Game();
             var farmer = Farmer;
             var hold = farmer.GetComponent<FarmerFarmInteraction>();
-            var pen = Pen(ChickenEnclosure.Housing.OpenPen);
+            var pen = Game.Pen(ChickenEnclosure.Housing.OpenPen);
             farmer.transform.position = pen.entry.position;
             hold.AdvanceHold(pen, true, 1f);
             Assert.Equal(0f, hold.HoldProgress);
-            Catch(game, farmer);
+            game.Catch(farmer);
             hold.AdvanceHold(pen, true, 2f);
             Assert.Equal(2f / 3, hold.HoldProgress, 3);
             hold.AdvanceHold(pen, false, 0f);
             Assert.Equal(0f, hold.HoldProgress);
             hold.AdvanceHold(pen, true, 2f);
-            Assert.True(farmer.TryCatch(Beside(farmer)));
+            Assert.True(farmer.TryCatch(Game.Beside(farmer)));
             hold.AdvanceHold(pen, true, 1.5f);
             Assert.Equal(.5f, hold.HoldProgress, 3);
             hold.AdvanceHold(pen, true, 1.5f);
             Assert.Equal(2, pen.Count);
-            Assert.True(farmer.TryCatch(Beside(farmer)));
+            Assert.True(farmer.TryCatch(Game.Beside(farmer)));
             hold.AdvanceHold(pen, true, 5f);
             Assert.Equal(1, farmer.HeldCount);
             hold.AdvanceHold(pen, false, 0f);

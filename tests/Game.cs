@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Cluckheaven.Example;
+using Meltatix;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UIElements;
@@ -32,6 +33,19 @@ namespace Cluckheaven.Tests
         public static string Scene => SceneManager.GetActiveScene().name;
         public static List<string> Screen => UIDriver.DisplayedText();
         public static bool Shows(string text) => Screen.Any(line => line.Contains(text));
+        public static ChickenEnclosure Pen(ChickenEnclosure.Housing housing) => FindAll<ChickenEnclosure>().First(p => p.housing == housing);
+
+        // Brings a free meadow chicken right in front of the farmer, with its panic hop switched off.
+        public static WildChickenAgent Beside(Component farmer)
+        {
+            var bird = FindAll<WildChickenAgent>().First(b => b.isActiveAndEnabled && !b.IsCaught && !b.fierce && !b.IsAirborne && b.Owner);
+            bird.extraHopChance = 0;
+            bird.Owner.escapeFlightChance = 0;
+            bird.transform.position = farmer.transform.position + farmer.transform.forward;
+            return bird;
+        }
+
+        public WildChickenAgent Catch(Component farmer) { var bird = Beside(farmer); Press("e"); return bird; }
 
         public void Wait(float seconds) => Engine.Wait(seconds);
 

@@ -28,7 +28,7 @@ namespace Cluckheaven.Tests
             Assert.Contains("Feed, grain & upgrades", Game.Screen);
             StandAt(game, 56, 0);
             Assert.False(Game.Shows("[Farm Food"));
-            Game.FindAll<ChickenEnclosure>().First(p => p.housing == ChickenEnclosure.Housing.OpenPen).feed = .2f;
+            Game.Pen(ChickenEnclosure.Housing.OpenPen).feed = .2f;
             StandAt(game, -5, 5);
             Assert.Contains("Chicken care", Game.Screen);
             Assert.Contains("[Farm Food 20% !]", Game.Screen);

@@ -14,7 +14,7 @@ namespace Cluckheaven.Tests
             using var game = new Game();
             var farmer = Game.Find<FarmerChickenCatching>();
             var wallet = farmer.GetComponent<FarmerStrength>();
-            var pen = Game.FindAll<ChickenEnclosure>().First(p => p.housing == ChickenEnclosure.Housing.CoveredCage);
+            var pen = Game.Pen(ChickenEnclosure.Housing.CoveredCage);
             var truck = Game.Find<ChickenTruckSales>();
             farmer.GetComponent<MeltatixHUD>().enabled = false;
             farmer.transform.position = pen.entry.position;

@@ -28,7 +28,7 @@ namespace Cluckheaven.Tests
             using var game = new Game();
             var quests = Game.Find<FarmQuests>();
             var wallet = Game.Find<FarmerStrength>();
-            var pen = Game.FindAll<ChickenEnclosure>().First(p => p.housing == ChickenEnclosure.Housing.OpenPen);
+            var pen = Game.Pen(ChickenEnclosure.Housing.OpenPen);
             game.Wait(.3f);
             Assert.True(Game.Shows("YOUR FIRST DAY  ·  1 / 5"));
             game.Click("Hide guide");

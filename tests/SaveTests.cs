@@ -10,15 +10,7 @@ namespace Cluckheaven.Tests
 {
     public class SaveTests
     {
-        static void Catch(Game game, Transform farmer)
-        {
-            var bird = Game.FindAll<WildChickenAgent>().First(b => !b.IsCaught && !b.fierce && !b.IsAirborne);
-            bird.Owner.escapeFlightChance = bird.extraHopChance = 0;
-            bird.transform.position = farmer.position + farmer.forward;
-            game.Press("e");
-        }
-
-        static ChickenEnclosure OpenPen => Game.FindAll<ChickenEnclosure>().First(p => p.housing == ChickenEnclosure.Housing.OpenPen);
+        static ChickenEnclosure OpenPen => Game.Pen(ChickenEnclosure.Housing.OpenPen);
 
         static (int, int, double, int, int, ChickenTruckSales.DeliveryPhase, int) Farm()
         {
@@ -35,14 +27,14 @@ namespace Cluckheaven.Tests
             var farmer = Game.Find<FarmerStrength>();
             var truck = Game.Find<ChickenTruckSales>();
             farmer.transform.position = new Vector3(-5, 0, 5);
-            Catch(game, farmer.transform);
-            Catch(game, farmer.transform);
+            game.Catch(farmer);
+            game.Catch(farmer);
             game.Press("f", 3.2f);
             Assert.True(farmer.GetComponent<FarmerShippingBox>().Pack(OpenPen, 1, truck));
             farmer.transform.position = new Vector3(-6, 0, 3);
             game.Press("l");
             Assert.True(truck.Dispatch());
-            Catch(game, farmer.transform);
+            game.Catch(farmer);
             OpenPen.feed = .4f;
             farmer.coins = 42;
             game.Press("f5");

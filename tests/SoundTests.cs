@@ -67,7 +67,7 @@ namespace Cluckheaven.Tests
             farmer.transform.position = hopper.transform.position - hopper.transform.forward;
             Assert.True(farmer.TryCatch(hopper)); // by name: another bird may stand nearer than the landed one
             Assert.NotNull(Playing("chicken_catch_surprise"));
-            var pen = Game.FindAll<ChickenEnclosure>().First(p => p.housing == ChickenEnclosure.Housing.OpenPen);
+            var pen = Game.Pen(ChickenEnclosure.Housing.OpenPen);
             farmer.transform.position = pen.entry.position;
             game.Press("f", 3.3f);
             game.Press("h");

@@ -17,7 +17,7 @@ namespace Cluckheaven.Tests
         {
             using var game = new Game();
             var supplies = Game.Find<FarmerSupplies>();
-            var pen = Game.FindAll<ChickenEnclosure>().First(p => p.housing == ChickenEnclosure.Housing.OpenPen);
+            var pen = Game.Pen(ChickenEnclosure.Housing.OpenPen);
             supplies.Restore(new FarmerSupplies.State { feedSacks = 2 });
             game.Press("t");
             Assert.True(supplies.Carrying);
@@ -58,7 +58,7 @@ namespace Cluckheaven.Tests
         {
             using var game = new Game();
             var bucket = Game.Find<FarmerWaterBucket>();
-            var pen = Game.FindAll<ChickenEnclosure>().First(p => p.housing == ChickenEnclosure.Housing.CoveredCage);
+            var pen = Game.Pen(ChickenEnclosure.Housing.CoveredCage);
             Go(game, Well);
             game.Press("r");
             Assert.Equal((true, 1), (bucket.Carrying, bucket.Fills));

@@ -10,7 +10,7 @@ namespace Cluckheaven.Tests
 {
     public class TruckTests
     {
-        static ChickenEnclosure Pen => Game.FindAll<ChickenEnclosure>().First(p => p.housing == ChickenEnclosure.Housing.OpenPen);
+        static ChickenEnclosure Pen => Game.Pen(ChickenEnclosure.Housing.OpenPen);
 
         // Houses wild meadow birds in the open pen, the farmer standing at its entrance.
         static ChickenCare[] House(int count)
