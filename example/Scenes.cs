@@ -18,8 +18,6 @@ namespace Cluckheaven.Example
             Engine.RegisterScene("SampleScene", Farm);
         }
 
-        // Top-level objects are built inactive and switched on together at the end, as a loaded scene wakes up.
-        static List<GameObject> roots = new List<GameObject>();
         static Material lit;
 
         static GameObject Obj(string name, Transform parent = null, Vector3 at = default)
@@ -32,7 +30,6 @@ namespace Cluckheaven.Example
         static void Place(GameObject go, Transform parent, Vector3 at)
         {
             if (parent) go.transform.SetParent(parent, false);
-            else { go.SetActive(false); roots.Add(go); }
             go.transform.localPosition = at;
         }
 
@@ -53,21 +50,12 @@ namespace Cluckheaven.Example
 
         static Material Mat(string shader, Color color) => new Material(Shader.Find(shader)) { color = color };
 
-        // Switches the scene on: every top-level object in build order, then those that look the others up as they wake.
-        static void Open(params GameObject[] last)
-        {
-            foreach (var go in roots) if (Array.IndexOf(last, go) < 0) go.SetActive(true);
-            foreach (var go in last) go.SetActive(true);
-            roots = new List<GameObject>();
-        }
-
         public static void StudioSplash()
         {
             var go = Obj("Studio splash");
             var splash = go.AddComponent<Meltatix.StudioSplash>();
             splash.canvasGroup = go.AddComponent<CanvasGroup>();
             splash.brandingGroup = Obj("Branding", go.transform).AddComponent<CanvasGroup>();
-            Open();
         }
 
         public static void HomeScreen()
@@ -77,7 +65,6 @@ namespace Cluckheaven.Example
             var view = camera.AddComponent<Camera>();
             camera.AddComponent<AudioListener>();
             Obj("Home screen").AddComponent<Meltatix.HomeScreen>().menuCamera = view;
-            Open();
         }
 
         public static void Farm()
@@ -257,7 +244,6 @@ namespace Cluckheaven.Example
             roads.material = lit;
             roads.grass = grassLayer;
 
-            Open(farmer, save);
         }
 
         static void Pen(string name, ChickenEnclosure.Housing housing, Vector3 at)
