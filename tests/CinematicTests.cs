@@ -1,4 +1,4 @@
-// Tests of the environment tour: C plays it over the paused farmer and it returns to the player's view; the dolly path's sampling.
+// Tests of the environment tour: C plays it over the paused farmer and it returns to the player's view, with a dolly path or detail shots alone; the dolly path's sampling.
 using System.Linq;
 using Meltatix;
 using UnityEngine;
@@ -31,6 +31,15 @@ namespace Cluckheaven.Tests
             Assert.False(tour.tourCamera.enabled || tour.tourListener.enabled);
             Assert.True(tour.playerCamera.enabled && movement.enabled && follow.enabled);
             Assert.Same(tour.playerCamera, Camera.main);
+
+            // A tour of detail shots alone, with no dolly path, plays too.
+            var points = Game.Find<CinematicDollyPath>().points;
+            tour.dollyPath = null;
+            tour.detailShots = new[] { new EnvironmentCinematic.DetailShot { start = points[0], end = points[1], lookStart = points[2], lookEnd = points[3] } };
+            game.Press("c");
+            game.Wait(1f);
+            Assert.True(tour.IsPlaying && tour.tourCamera.enabled);
+            Assert.True(Vector3.Distance(points[0].position, tour.tourCamera.transform.position) < 1f);
         }
 
         [Fact]

@@ -126,7 +126,7 @@ namespace Meltatix
                 dollyPath.closed = loop;
                 dollyPath.Rebuild();
             }
-            else
+            else if (!HasDetailShots)
             {
                 if (shots == null || shots.Length < 4 || lookTargets == null || lookTargets.Length != shots.Length) return;
                 foreach (var shot in shots) if (!shot) return;
