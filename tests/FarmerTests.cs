@@ -60,6 +60,12 @@ namespace Cluckheaven.Tests
             game.Wait(1.5f);
             Assert.Equal(far, Vector3.Distance(view.position, focus), 1);
             Assert.InRange(house.GetComponent<Renderer>().sharedMaterial.color.a, .2f, .3f);
+
+            // An enlarged, turned house just beyond the sight line's end: its bounds box reaches the line, the house does not.
+            house.transform.SetPositionAndRotation(new Vector3(2, 1, 11), Quaternion.Euler(0, 45, 0));
+            house.transform.localScale = Vector3.one * 4;
+            Assert.False(house.Intersects(Vector3.up, new Vector3(0, 1, 10), .45f));
+            Assert.True(house.Intersects(Vector3.up, new Vector3(0, 1, 12), .45f));
         }
     }
 }

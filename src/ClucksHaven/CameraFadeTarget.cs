@@ -163,7 +163,7 @@ namespace Meltatix
                 var box = filter.sharedMesh.bounds;
                 var scale = world.lossyScale;
                 box.Expand(new Vector3(allowance / Mathf.Max(.0001f, Mathf.Abs(scale.x)), allowance / Mathf.Max(.0001f, Mathf.Abs(scale.y)), allowance / Mathf.Max(.0001f, Mathf.Abs(scale.z))) * 2f);
-                if (box.Contains(fromLocal) || (box.IntersectRay(new Ray(fromLocal, dirLocal), out var hitDistance) && hitDistance >= 0f && hitDistance < length - .1f)) return true;
+                if (box.Contains(fromLocal) || (box.IntersectRay(new Ray(fromLocal, dirLocal), out var hitDistance) && hitDistance >= 0f && hitDistance / dirLocal.magnitude < length - .1f)) return true;
             }
 
             return false;
