@@ -153,8 +153,8 @@ namespace Meltatix
                 : 0;
             Vector3 center = transform.position + transform.forward * Mathf.Max(.6f, carryForward) + Vector3.up * (carryHeight + liveGripAgreement);
             float half = gripWidth * .5f;
-            Reach(left, center + transform.right * half, transform.position + transform.right * .9f + Vector3.up * .9f);
-            Reach(right, center - transform.right * half, transform.position - transform.right * .9f + Vector3.up * .9f);
+            Reach(left, center - transform.right * half, transform.position - transform.right * .9f + Vector3.up * .9f);
+            Reach(right, center + transform.right * half, transform.position + transform.right * .9f + Vector3.up * .9f);
             visual.transform.SetPositionAndRotation(center - Vector3.up * .36f, transform.rotation);
             gripVisual.localScale = new Vector3(gripWidth + .06f, .035f, .035f);
             leftHandle.localPosition = new Vector3(-half, .24f, 0);
