@@ -34,6 +34,7 @@ namespace Meltatix
 
         public Vector3 Direction(float distance)
         {
+            distance = Mathf.Min(distance, Length);
             Vector3 delta = Position(distance + 0.3f) - Position(Mathf.Max(0f, distance - 0.1f));
             delta.y = 0f;
             return delta.sqrMagnitude > 0.00001f ? delta.normalized : Vector3.forward;
