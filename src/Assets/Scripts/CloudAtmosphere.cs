@@ -41,9 +41,10 @@ namespace Meltatix
             if (p.x < bounds.min.x || p.x > bounds.max.x || p.z < bounds.min.z ||
                 p.z > bounds.max.z || Mathf.Abs(p.y - level) > contactHeight) return false;
             var ray = new Ray(new Vector3(p.x, level + 3, p.z), Vector3.down);
+            float top = float.NegativeInfinity;
             foreach (var col in groundColliders)
-                if (col && col.Raycast(ray, out var hit, 10)) return hit.point.y < level - .025f;
-            return false;
+                if (col && col.Raycast(ray, out var hit, 10)) top = Mathf.Max(top, hit.point.y);
+            return top > float.NegativeInfinity && top < level - .025f;
         }
 
         void Update()
