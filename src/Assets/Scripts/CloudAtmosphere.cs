@@ -53,9 +53,10 @@ namespace Meltatix
             if (Time.time >= scanTime)
             {
                 scanTime = Time.time + 2f;
-                actors.Clear(); previous.Clear();
+                actors.Clear();
                 foreach (var m in Object.FindObjectsByType<FarmerMovement>(FindObjectsSortMode.None)) actors.Add(m.transform);
                 foreach (var c in Object.FindObjectsByType<ChickenAnimation>(FindObjectsSortMode.None)) actors.Add(c.transform);
+                foreach (var gone in new List<Transform>(previous.Keys)) if (!actors.Contains(gone)) previous.Remove(gone);
             }
             if (Time.time >= emitTime)
             {
