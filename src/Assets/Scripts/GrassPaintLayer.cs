@@ -7,6 +7,7 @@ using UnityEditor.SceneManagement;
 
 namespace Meltatix
 {
+    [System.Serializable] public struct GrassPlacement { public Vector3 position; public int variant; public float size; public int seed; }
     /// <summary>Editable grass brush.</summary>
     public sealed class GrassPaintLayer : MonoBehaviour
     {

@@ -27,5 +27,4 @@ namespace Meltatix
             Destroy(gameObject);
         }
     }
-    [System.Serializable] public struct GrassPlacement { public Vector3 position; public int variant; public float size; public int seed; }
 }
