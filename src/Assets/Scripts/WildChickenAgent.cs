@@ -13,7 +13,7 @@ public sealed class WildChickenAgent : MonoBehaviour
     bool airborne, encounterRolled;
     float flightClock, nextFlight;
     Vector3 flightStart, flightEnd;
-    const float FlightDuration = 0.85f;
+    const float FlightDuration = 0.85f, FlightHeight = 0.85f;
     WildChickenPopulation population;
     Vector3 home, target;
     public float walkSpeed = 0.65f, runSpeed = 1.65f;
@@ -87,7 +87,7 @@ public sealed class WildChickenAgent : MonoBehaviour
                 for (int s = 1; s <= 12 && airPathClear; s++)
                 {
                     float f = s / 12f;
-                    Vector3 sample = Vector3.Lerp(transform.position, candidate, f) + Vector3.up * (Mathf.Sin(f * Mathf.PI) * FlightDuration + .35f);
+                    Vector3 sample = Vector3.Lerp(transform.position, candidate, f) + Vector3.up * (Mathf.Sin(f * Mathf.PI) * FlightHeight + .35f);
                     foreach (Collider hit in Physics.OverlapSphere(sample, .3f, ~0, QueryTriggerInteraction.Ignore))
                         if (!hit.transform.IsChildOf(transform) && hit.transform != population.ground && !hit.transform.IsChildOf(population.ground)) { airPathClear = false; break; }
                 }
@@ -181,7 +181,7 @@ public sealed class WildChickenAgent : MonoBehaviour
             for (int s = 1; s <= 12; s++)
             {
                 float f = s / 12f;
-                Vector3 sample = Vector3.Lerp(transform.position, candidate, f) + Vector3.up * (Mathf.Sin(f * Mathf.PI) * FlightDuration + .35f);
+                Vector3 sample = Vector3.Lerp(transform.position, candidate, f) + Vector3.up * (Mathf.Sin(f * Mathf.PI) * FlightHeight + .35f);
                 foreach (Collider hit in Physics.OverlapSphere(sample, .3f, ~0, QueryTriggerInteraction.Ignore))
                     if (!hit.transform.IsChildOf(transform) && hit.transform != population.ground && !hit.transform.IsChildOf(population.ground)) { airPathClear = false; break; }
                 if (!airPathClear) break;
@@ -208,7 +208,7 @@ public sealed class WildChickenAgent : MonoBehaviour
         {
             flightClock += Time.deltaTime;
             float f = Mathf.Clamp01(flightClock / FlightDuration);
-            transform.position = Vector3.Lerp(flightStart, flightEnd, f) + Vector3.up * Mathf.Sin(f * Mathf.PI) * FlightDuration;
+            transform.position = Vector3.Lerp(flightStart, flightEnd, f) + Vector3.up * Mathf.Sin(f * Mathf.PI) * FlightHeight;
             if (f >= 1f) { airborne = false; home = flightEnd; Choose(true); }
             return;
         }
@@ -479,12 +479,12 @@ public sealed class ChickenAnimation : MonoBehaviour
 
     private void Update()
     {
-        float distance = Time.deltaTime > 0f ? Vector3.ProjectOnPlane(transform.position - previousPosition, Vector3.up).magnitude / Time.deltaTime : 0f;
+        float groundSpeed = Time.deltaTime > 0f ? Vector3.ProjectOnPlane(transform.position - previousPosition, Vector3.up).magnitude / Time.deltaTime : 0f;
         previousPosition = transform.position;
-        animator.SetFloat(Speed, distance, .12f, Time.deltaTime);
+        animator.SetFloat(Speed, groundSpeed, .12f, Time.deltaTime);
 
         // Keep individual wild birds out of perfectly synchronized idling while resting.
-        if (!ambientActions || distance > .05f || animator.IsInTransition(0) || !animator.GetCurrentAnimatorStateInfo(0).IsName("Idle")) { Schedule(); return; }
+        if (!ambientActions || groundSpeed > .05f || animator.IsInTransition(0) || !animator.GetCurrentAnimatorStateInfo(0).IsName("Idle")) { Schedule(); return; }
         if (Time.time >= nextAction)
         {
             PlayAction(Actions[Random.Range(0, Actions.Length)]);
