@@ -88,13 +88,13 @@ namespace Meltatix
         float ProbeRadius()
         {
             if (!viewCamera) viewCamera = GetComponent<Camera>();
-            float halfWidth = viewCamera.orthographic
+            float halfHeight = viewCamera.orthographic
                 ? 0f
                 : viewCamera.nearClipPlane * Mathf.Tan(
                     viewCamera.fieldOfView * 0.5f * Mathf.Deg2Rad);
-            float nearX = halfWidth * viewCamera.aspect;
+            float halfWidth = halfHeight * viewCamera.aspect;
             float radius = Mathf.Sqrt(
-                halfWidth * halfWidth + nearX * nearX +
+                halfHeight * halfHeight + halfWidth * halfWidth +
                 viewCamera.nearClipPlane * viewCamera.nearClipPlane);
             return Mathf.Max(collisionRadius, radius);
         }
