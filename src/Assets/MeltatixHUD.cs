@@ -14,7 +14,7 @@ public sealed class MeltatixHUD:MonoBehaviour{
     int page,tab,birdIndex; float nextScan,nextRefresh,feedbackUntil; ChickenEnclosure selected;
     Label stock,details,estimate,note; VisualElement foodBar,waterBar,rangeBar; Button refillFood,refillWater,collect,buy,free; FarmChickenResident resident;
     public string GuidanceTitle => guideTitle?.text??""; public Transform GuidanceTarget => guideTarget;
-    void BuildFirstDayGuide(){var sheet=Resources.Load<StyleSheet>("MeltatixGuidance"); if(sheet)root.styleSheets.Add(sheet);
+    void BuildFirstDayGuide(){var guidanceStyles=Resources.Load<StyleSheet>("MeltatixGuidance"); if(guidanceStyles)root.styleSheets.Add(guidanceStyles);
         firstDayCard=Box(root,"first-day-card");firstDayCard.pickingMode=PickingMode.Ignore;guideStep=Text(firstDayCard,"YOUR FIRST DAY","guide-eyebrow");var dots=Box(firstDayCard,"guide-milestones");for(int i=0;i<5;i++)guideDots[i]=Box(dots,"guide-milestone");
         guideTitle=Text(firstDayCard,"Welcome to your little farm","guide-title");guideBody=Text(firstDayCard,"","guide-body");guideKey=Text(firstDayCard,"","guide-key");
         var row=Box(firstDayCard,"guide-actions");Button(row,"Journal",()=>OpenPage(3),"guide-button");Button(row,"Hide guide",()=>SetGuidance(true),"guide-button");
@@ -152,9 +152,9 @@ public sealed class MeltatixHUD:MonoBehaviour{
         } else { buyFeed.SetEnabled(false); buyGrain.SetEnabled(false); }
 
         marketWallet.text = strength.coins + " coins";
-        bool maxLevel = strength.level >= strength.maxLevel, maxBox = strength.boxLevel >= 2;
-        strengthOffer.text = maxLevel ? "Fully upgraded — lovely work!" : "Next: strength level " + (strength.level + 1) + (strength.coins < strength.UpgradeCost ? "  ·  Need " + (strength.UpgradeCost - strength.coins) + " more coins" : "  ·  Ready to upgrade");
-        boxOffer.text = maxBox ? "Your biggest box is ready!" : "Next: " + (strength.boxLevel == 0 ? 5 : 8) + " chickens per box" + (strength.coins < strength.BoxUpgradeCost ? "  ·  Need " + (strength.BoxUpgradeCost - strength.coins) + " more coins" : "  ·  Ready to upgrade");
+        bool atMaxLevel = strength.level >= strength.maxLevel, atMaxBox = strength.boxLevel >= 2;
+        strengthOffer.text = atMaxLevel ? "Fully upgraded — lovely work!" : "Next: strength level " + (strength.level + 1) + (strength.coins < strength.UpgradeCost ? "  ·  Need " + (strength.UpgradeCost - strength.coins) + " more coins" : "  ·  Ready to upgrade");
+        boxOffer.text = atMaxBox ? "Your biggest box is ready!" : "Next: " + (strength.boxLevel == 0 ? 5 : 8) + " chickens per box" + (strength.coins < strength.BoxUpgradeCost ? "  ·  Need " + (strength.BoxUpgradeCost - strength.coins) + " more coins" : "  ·  Ready to upgrade");
         note.text = Time.unscaledTime < feedbackUntil ? feedback : "Choose an upgrade for your next day on the farm.";
     }
     void PurchaseSupply(bool feed){var supplies=GetComponent<FarmerSupplies>();bool bought=supplies&&(feed?supplies.BuyFeed():supplies.BuyGrain());feedback=bought?(feed?"Feed sack bought! T to carry / pour; Q to stow.":"Grain bought! G to scatter with empty hands."):"Not enough coins, supplies full, or too far from the shop.";feedbackUntil=Time.unscaledTime+5;UpdatePageValues();}
@@ -170,7 +170,7 @@ public sealed class MeltatixHUD:MonoBehaviour{
     VisualElement Box(VisualElement parent,string cls="") {var e=new VisualElement();if(cls!="")e.AddToClassList(cls);parent.Add(e);return e;}
     Label Text(VisualElement parent,string text,string cls="") {var e=new Label(text);if(cls!="")e.AddToClassList(cls);parent.Add(e);return e;}
     Button Button(VisualElement parent,string text,System.Action action,string cls="") {var b=new Button(){text=text };b.style.cursor=new UnityEngine.UIElements.Cursor{texture=pointer,hotspot=SketchCursor.Hotspot};b.clicked+=()=>{if(b.enabledInHierarchy){FarmSfx.UI("click");action();}};if(cls!="")b.AddToClassList(cls);parent.Add(b);return b;}
-    void Build(){hudInputBlocked=null;pinButtons.Clear();pinLabels.Clear();pinLevels.Clear();visiblePins.Clear();root=document.rootVisualElement;root.Clear();root.style.cursor=new UnityEngine.UIElements.Cursor{texture=pointer,hotspot=SketchCursor.Hotspot};root.styleSheets.Add(Resources.Load<StyleSheet>("MeltatixUI"));var shop=Resources.Load<StyleSheet>("MeltatixShop");if(shop)root.styleSheets.Add(shop);var font=Resources.Load<Font>("Kalam-Regular");if(font)root.style.unityFontDefinition=FontDefinition.FromFont(font);root.pickingMode=PickingMode.Ignore;root.AddToClassList("hud");
+    void Build(){hudInputBlocked=null;pinButtons.Clear();pinLabels.Clear();pinLevels.Clear();visiblePins.Clear();root=document.rootVisualElement;root.Clear();root.style.cursor=new UnityEngine.UIElements.Cursor{texture=pointer,hotspot=SketchCursor.Hotspot};root.styleSheets.Add(Resources.Load<StyleSheet>("MeltatixUI"));var shopStyles=Resources.Load<StyleSheet>("MeltatixShop");if(shopStyles)root.styleSheets.Add(shopStyles);var font=Resources.Load<Font>("Kalam-Regular");if(font)root.style.unityFontDefinition=FontDefinition.FromFont(font);root.pickingMode=PickingMode.Ignore;root.AddToClassList("hud");
         var top=Box(root,"top");top.Add(new SketchIcon("coin",48,48));wallet=Text(top,"","wallet");Text(top,"|","divider");top.Add(new SketchIcon("strength",46,46));power=Text(top,"","wallet");
         var book=Button(root,"",()=>OpenPage(page==1?0:1),"book");book.tooltip="Chicken care handbook (H)";var row=Box(book,"row");row.Add(new SketchIcon("book",86,74));Text(row,"H","key");Text(book,"Chicken care","caption");
         var t=Box(root,"truck");t.Add(new SketchIcon("truck",62,52));transport=Text(t,"","body");dispatch=Button(t,"Send delivery →",()=>{if(truck&&truck.Near(transform))truck.Dispatch();Refresh();},"hud-button");
@@ -232,7 +232,7 @@ public sealed class MeltatixHUD:MonoBehaviour{
         note=Text(leftScroll,"","margin-note");
         Text(rightScroll,"FIELD NOTES / YOUR FLOCK","eyebrow");Text(rightScroll,"Feathered friends","page-heading");
         var residents=FindObjectsByType<FarmChickenResident>().Where(r=>r.Home==selected).OrderBy(r=>r.name).ToArray();
-        var sale=Box(rightScroll,"card");if(residents.Length>0){Text(sale,"PACK A SHIPMENT","eyebrow");var sizeRow=Box(sale,"row");fewer=Button(sizeRow,"−",()=>{saleQuantity=Mathf.Max(1,saleQuantity-1);UpdatePageValues();});saleSummary=Text(sizeRow,"","body");more=Button(sizeRow,"+",()=>{saleQuantity++;UpdatePageValues();});packBox=Button(sale,"Pack box",()=>{if(shipping&&shipping.Pack(selected,saleQuantity,truck))OpenPage(0);else UpdatePageValues();});collect=packBox;Text(sale,"Best-value birds selected first. Price locks when packed. Closing this book changes nothing.","small");birdIndex=Mathf.Clamp(birdIndex,0,residents.Length-1);resident=residents[birdIndex];var page2=Box(sale,"row");Button(page2,"‹",()=>{birdIndex=(birdIndex+residents.Length-1)%residents.Length;RefreshPage();});Text(page2,"Chicken "+(birdIndex+1)+" of "+residents.Length,"subtitle");Button(page2,"›",()=>{birdIndex=(birdIndex+1)%residents.Length;RefreshPage();});details=Text(sale,"","body");estimate=Text(sale,"","subtitle");Text(sale,"Free-range care","small");rangeBar=Bar(sale);}else{resident=null;sale.Add(new SketchIcon("book",92,78));Text(sale,"Your flock starts here","subtitle");Text(sale,"Catch a wild chicken with E, then hold F at this enclosure for 3 seconds to place it inside.","body");}
+        var sale=Box(rightScroll,"card");if(residents.Length>0){Text(sale,"PACK A SHIPMENT","eyebrow");var sizeRow=Box(sale,"row");fewer=Button(sizeRow,"−",()=>{saleQuantity=Mathf.Max(1,saleQuantity-1);UpdatePageValues();});saleSummary=Text(sizeRow,"","body");more=Button(sizeRow,"+",()=>{saleQuantity++;UpdatePageValues();});packBox=Button(sale,"Pack box",()=>{if(shipping&&shipping.Pack(selected,saleQuantity,truck))OpenPage(0);else UpdatePageValues();});collect=packBox;Text(sale,"Best-value birds selected first. Price locks when packed. Closing this book changes nothing.","small");birdIndex=Mathf.Clamp(birdIndex,0,residents.Length-1);resident=residents[birdIndex];var birdPager=Box(sale,"row");Button(birdPager,"‹",()=>{birdIndex=(birdIndex+residents.Length-1)%residents.Length;RefreshPage();});Text(birdPager,"Chicken "+(birdIndex+1)+" of "+residents.Length,"subtitle");Button(birdPager,"›",()=>{birdIndex=(birdIndex+1)%residents.Length;RefreshPage();});details=Text(sale,"","body");estimate=Text(sale,"","subtitle");Text(sale,"Free-range care","small");rangeBar=Bar(sale);}else{resident=null;sale.Add(new SketchIcon("book",92,78));Text(sale,"Your flock starts here","subtitle");Text(sale,"Catch a wild chicken with E, then hold F at this enclosure for 3 seconds to place it inside.","body");}
         Text(rightScroll,"CARE → LOAD → DELIVER","eyebrow");
         Text(rightScroll,"Choose a quantity, carry the box, then load at the truck with L. Coins arrive only when the delivery truck returns.","small");UpdatePageValues();}
     VisualElement Bar(VisualElement parent)
@@ -259,14 +259,14 @@ public sealed class MeltatixHUD:MonoBehaviour{
             }
         var ribbons = Box(sheet, "fieldbook-tabs");
         ribbons.name = "fieldbook-tabs";
-        var chicken = Button(ribbons, "CARE", () => OpenPage(1), "ribbon-tab");
-        chicken.AddToClassList("ribbon-sage");
-        chicken.EnableInClassList("ribbon-active", page == 1);
-        var quests = Button(ribbons, "QUESTS", () => OpenPage(3), "ribbon-tab");
-        quests.AddToClassList("ribbon-honey");
-        quests.EnableInClassList("ribbon-active", page == 3);
-        chicken.tooltip = "Housing, food, water and your flock";
-        quests.tooltip = "Your First Day quest journal";
+        var careTab = Button(ribbons, "CARE", () => OpenPage(1), "ribbon-tab");
+        careTab.AddToClassList("ribbon-sage");
+        careTab.EnableInClassList("ribbon-active", page == 1);
+        var questsTab = Button(ribbons, "QUESTS", () => OpenPage(3), "ribbon-tab");
+        questsTab.AddToClassList("ribbon-honey");
+        questsTab.EnableInClassList("ribbon-active", page == 3);
+        careTab.tooltip = "Housing, food, water and your flock";
+        questsTab.tooltip = "Your First Day quest journal";
     }
 
     void BuildQuestJournal()
