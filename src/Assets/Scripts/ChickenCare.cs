@@ -235,9 +235,9 @@ public sealed class ChickenCare : MonoBehaviour {
         {
             GUI.Label(new Rect(x+12,120,310,24),"L — Load held chicken");
             bool routeReady=driver && driver.route && driver.route.points.Count>1 && driver.route.Length>=1f;
-            var enabled=GUI.enabled; GUI.enabled=enabled && routeReady && cargo.Count>0;
+            var wasEnabled=GUI.enabled; GUI.enabled=wasEnabled && routeReady && cargo.Count>0;
             if(GUI.Button(new Rect(x+12,145,310,25),routeReady?"Dispatch delivery":"Draw a truck route first")) Dispatch();
-            GUI.enabled=enabled;
+            GUI.enabled=wasEnabled;
         }
     }
 }

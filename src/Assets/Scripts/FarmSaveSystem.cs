@@ -110,11 +110,11 @@ namespace Meltatix
         private void Update()
         {
             if (!ready || suppressed) return;
-            var key = Keyboard.current;
-            if (key != null)
+            var keyboard = Keyboard.current;
+            if (keyboard != null)
             {
-                if (key.f5Key.wasPressedThisFrame) SaveNow();
-                if (key.f9Key.wasPressedThisFrame) Reload();
+                if (keyboard.f5Key.wasPressedThisFrame) SaveNow();
+                if (keyboard.f9Key.wasPressedThisFrame) Reload();
             }
         }
 
@@ -338,9 +338,9 @@ namespace Meltatix
             strength.coins = d.coins;
             strength.level = d.strength; strength.boxLevel = d.boxLevel; strength.RestorePayments(d.payments);
             var cc = strength.GetComponent<CharacterController>();
-            bool was = cc.enabled; cc.enabled = false;
+            bool wasEnabled = cc.enabled; cc.enabled = false;
             strength.transform.SetPositionAndRotation(d.player, d.rotation);
-            cc.enabled = was;
+            cc.enabled = wasEnabled;
             foreach (var p in d.pens)
             {
                 var pen = pens.First(v => Key(v.transform) == p.key);

@@ -122,9 +122,9 @@ namespace Meltatix
         {
             if (!bird || !bird.gameObject.activeInHierarchy || bird.IsAirborne) return false;
 
-            var villager = bird.GetComponent<FarmChickenResident>();
-            if (villager && villager.Home) return false;
-            if (!villager || !villager.Available)
+            var resident = bird.GetComponent<FarmChickenResident>();
+            if (resident && resident.Home) return false;
+            if (!resident || !resident.Available)
             {
                 if (bird.IsCaught || !bird.isActiveAndEnabled) return false;
             }

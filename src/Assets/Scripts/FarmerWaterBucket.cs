@@ -148,10 +148,10 @@ namespace Meltatix
                 return;
             var left = catcher ? catcher.leftHand : null;
             var right = catcher ? catcher.rightHand : null;
-            float liveGripAgreement = left && right
+            float gripHeightOffset = left && right
                 ? Mathf.Clamp(((left.position.y + right.position.y) * .5f - transform.position.y - 1.5f) * .3f, -.035f, .035f)
                 : 0;
-            Vector3 center = transform.position + transform.forward * Mathf.Max(.6f, carryForward) + Vector3.up * (carryHeight + liveGripAgreement);
+            Vector3 center = transform.position + transform.forward * Mathf.Max(.6f, carryForward) + Vector3.up * (carryHeight + gripHeightOffset);
             float half = gripWidth * .5f;
             Reach(left, center - transform.right * half, transform.position - transform.right * .9f + Vector3.up * .9f);
             Reach(right, center + transform.right * half, transform.position + transform.right * .9f + Vector3.up * .9f);
