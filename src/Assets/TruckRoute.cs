@@ -154,8 +154,7 @@ namespace Meltatix
             float remaining = route.Length - travelled;
             Vector3 forward = TripDirection(travelled);
             float clearance = FarmerClearance(body.position, forward);
-            float ahead = FarmerClearance(body.position, TripDirection(travelled + 1.5f));
-            clearance = Mathf.Min(clearance, ahead);
+            clearance = Mathf.Min(clearance, FarmerClearance(body.position, TripDirection(travelled + 1.5f)));
             float stopDistance = CurrentSpeed * CurrentSpeed / (2f * Mathf.Max(0.1f, braking));
             WaitingForFarmer = clearance < stopDistance + 1.2f;
             if (chickens)

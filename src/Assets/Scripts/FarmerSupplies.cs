@@ -206,8 +206,7 @@ namespace Meltatix
                 }
                 else
                 {
-                    var pens = Object.FindObjectsByType<ChickenEnclosure>();
-                    var pen = System.Linq.Enumerable.FirstOrDefault(pens, p => p.NearEntrance(transform));
+                    var pen = Object.FindObjectsByType<ChickenEnclosure>().FirstOrDefault(p => p.NearEntrance(transform));
                     if (!Feed(pen))
                         Say(pen ? "This enclosure is already full of food." : "Carry the sack to a farm or cage entrance.");
                 }
