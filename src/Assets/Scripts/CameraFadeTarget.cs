@@ -68,8 +68,8 @@ namespace Meltatix
                 if (!renderer) continue;
                 filters[i] = renderer.GetComponent<MeshFilter>();
                 var material = renderer.sharedMaterial;
-                var name = material ? material.shader.name : "";
-                foliageFlags[i] = name.Contains("Wind") || name.Contains("Camera Fade");
+                var shaderName = material ? material.shader.name : "";
+                foliageFlags[i] = shaderName.Contains("Wind") || shaderName.Contains("Camera Fade");
             }
         }
 
@@ -95,10 +95,10 @@ namespace Meltatix
                 if (first) return false;
             }
 
-            var cone = new Bounds(from, Vector3.zero);
-            cone.Encapsulate(focus);
-            cone.Expand(Mathf.Max(0f, padding) * 2f);
-            return combinedBounds.Intersects(cone);
+            var segmentBounds = new Bounds(from, Vector3.zero);
+            segmentBounds.Encapsulate(focus);
+            segmentBounds.Expand(Mathf.Max(0f, padding) * 2f);
+            return combinedBounds.Intersects(segmentBounds);
         }
 
         private void Prepare()
@@ -122,10 +122,10 @@ namespace Meltatix
                 if (!supported) continue;
                 for (var i = 0; i < source.Length; i++)
                 {
-                    var source_material = source[i];
-                    var copy = new Material(source_material) { hideFlags = HideFlags.HideAndDontSave };
-                    if (source_material.shader.name == "Meltatix/Anime Leaf Wind") copy.shader = leafFadeShader;
-                    else if (source_material.shader.name == "Meltatix/Stylized Tree Wind") copy.shader = treeFadeShader;
+                    var sourceMaterial = source[i];
+                    var copy = new Material(sourceMaterial) { hideFlags = HideFlags.HideAndDontSave };
+                    if (sourceMaterial.shader.name == "Meltatix/Anime Leaf Wind") copy.shader = leafFadeShader;
+                    else if (sourceMaterial.shader.name == "Meltatix/Stylized Tree Wind") copy.shader = treeFadeShader;
                     else copy.shader = Resources.Load<Shader>("CameraFadeSolid");
                     copy.renderQueue = (int)UnityEngine.Rendering.RenderQueue.Geometry;
                     faded[i] = copy;
@@ -157,11 +157,11 @@ namespace Meltatix
                 worldBounds.Expand(allowance * 2f);
                 if (!worldBounds.Contains(from) && (!worldBounds.IntersectRay(ray, out var worldDistance) || worldDistance >= length - .1f)) continue;
 
-                var world = renderer.transform;
-                var fromLocal = world.worldToLocalMatrix.MultiplyPoint3x4(from);
-                var dirLocal = world.worldToLocalMatrix.MultiplyVector(delta / length);
+                var rendererTransform = renderer.transform;
+                var fromLocal = rendererTransform.worldToLocalMatrix.MultiplyPoint3x4(from);
+                var dirLocal = rendererTransform.worldToLocalMatrix.MultiplyVector(delta / length);
                 var box = filter.sharedMesh.bounds;
-                var scale = world.lossyScale;
+                var scale = rendererTransform.lossyScale;
                 box.Expand(new Vector3(allowance / Mathf.Max(.0001f, Mathf.Abs(scale.x)), allowance / Mathf.Max(.0001f, Mathf.Abs(scale.y)), allowance / Mathf.Max(.0001f, Mathf.Abs(scale.z))) * 2f);
                 if (box.Contains(fromLocal) || (box.IntersectRay(new Ray(fromLocal, dirLocal), out var hitDistance) && hitDistance >= 0f && hitDistance / dirLocal.magnitude < length - .1f)) return true;
             }

@@ -45,8 +45,8 @@ namespace Meltatix
             var lateral = transform.right * .4f;
             // A valid target has a conservative bounding proof before the five
             // segment/box tests. Empty forecourts fail this cheap gate.
-            var liftPad = Mathf.Max((centre - feet).magnitude, .8f) + lateral.magnitude + visibilityPadding;
-            if (!item.MightBlock(transform.position, centre, liftPad)) return false;
+            var gatePadding = Mathf.Max((centre - feet).magnitude, .8f) + lateral.magnitude + visibilityPadding;
+            if (!item.MightBlock(transform.position, centre, gatePadding)) return false;
             return item.Intersects(transform.position, feet, visibilityPadding) ||
                    item.Intersects(transform.position, centre, visibilityPadding) ||
                    item.Intersects(transform.position, standing, visibilityPadding) ||

@@ -25,7 +25,7 @@ namespace Meltatix
             if (!material) { material = new Material(Shader.Find("Universal Render Pipeline/Unlit")); material.SetColor("_BaseColor", new Color(1f, .94f, .76f)); }
             var root = new GameObject("Brief feather puff"); root.transform.position = position;
             var e = root.AddComponent<ChickenFeatherPuff>();
-            for (int i = 0; i < 9; ++i)
+            for (int i = 0; i < e.feathers.Length; ++i)
             {
                 var go = new GameObject("Feather"); go.transform.SetParent(root.transform, false);
                 go.transform.localScale = Vector3.one * Random.Range(.12f, .22f); go.transform.rotation = Random.rotation;

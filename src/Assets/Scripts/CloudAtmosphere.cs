@@ -29,7 +29,7 @@ namespace Meltatix
         public void AddRipple(Vector3 position, float strength = 1f)
         {
             ripples[cursor] = new Vector4(position.x, position.z, Time.time, Mathf.Clamp01(strength));
-            cursor = (cursor + 1) % 16;
+            cursor = (cursor + 1) % ripples.Length;
         }
 
         /// A point is wet only when horizontally inside the water, near its level,
@@ -278,7 +278,7 @@ namespace Meltatix
 
         void Place(Transform[] clouds, int count, Bounds own, Bounds other, System.Random random, float altitude)
         {
-            float Rand(float a, float x) => Mathf.Lerp(a, x, (float)random.NextDouble());
+            float Rand(float a, float b) => Mathf.Lerp(a, b, (float)random.NextDouble());
             if (clouds == null) return;
             for (int index = 0; index < clouds.Length; index++)
             {

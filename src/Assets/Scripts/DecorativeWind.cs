@@ -66,12 +66,12 @@ namespace Meltatix
                     g.leaf = host.transform; host.AddComponent<MeshFilter>().sharedMesh = leafMeshes[random.Next(leafMeshes.Length)];
                     MeshRenderer mr = host.AddComponent<MeshRenderer>(); mr.sharedMaterial = material; mr.shadowCastingMode = ShadowCastingMode.Off; mr.receiveShadows = false;
                 }
-                Reset(g); g.age = Rand(0f, g.duration);
+                Respawn(g); g.age = Rand(0f, g.duration);
             }
             Tick(0f);
         }
 
-        void Reset(Gust g)
+        void Respawn(Gust g)
         {
             // Streaks and leaves use independent random choices, spawn rates and visual parameters.
             System.Random rng = g.line ? random : leafRandom;
@@ -120,7 +120,7 @@ namespace Meltatix
             foreach (Gust g in gusts)
             {
                 g.age += delta * Mathf.Max(0f, g.line ? speed : leafSpeed);
-                if (g.age >= g.duration) Reset(g);
+                if (g.age >= g.duration) Respawn(g);
                 float u = g.age / g.duration, fade = Mathf.SmoothStep(0f, 1f, Mathf.Min(u, 1f - u) * 7f);
                 if (g.line)
                 {

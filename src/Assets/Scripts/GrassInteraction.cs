@@ -11,7 +11,7 @@ namespace Meltatix
         [Min(.1f)] public float farmerRadius = .8f;
         [Min(.1f)] public float chickenRadius = .38f;
         readonly List<Transform> actors = new List<Transform>();
-        readonly List<bool> farmers = new List<bool>();
+        readonly List<bool> farmerFlags = new List<bool>();
         readonly Vector4[] positions = new Vector4[16];
         float nextScan;
 
@@ -22,9 +22,9 @@ namespace Meltatix
             if (Time.unscaledTime >= nextScan)
             {
                 nextScan = Time.unscaledTime + 2f;
-                actors.Clear(); farmers.Clear();
-                foreach (FarmerMovement f in FindObjectsByType<FarmerMovement>()) { actors.Add(f.transform); farmers.Add(true); }
-                foreach (ChickenAnimation c in FindObjectsByType<ChickenAnimation>()) { actors.Add(c.transform); farmers.Add(false); }
+                actors.Clear(); farmerFlags.Clear();
+                foreach (FarmerMovement f in FindObjectsByType<FarmerMovement>()) { actors.Add(f.transform); farmerFlags.Add(true); }
+                foreach (ChickenAnimation c in FindObjectsByType<ChickenAnimation>()) { actors.Add(c.transform); farmerFlags.Add(false); }
             }
 
             int filled = 0;
@@ -32,7 +32,7 @@ namespace Meltatix
             {
                 if (!actors[i] || !actors[i].gameObject.activeInHierarchy) continue;
                 Vector3 p = actors[i].position;
-                positions[filled++] = new Vector4(p.x, p.y, p.z, farmers[i] ? farmerRadius : chickenRadius);
+                positions[filled++] = new Vector4(p.x, p.y, p.z, farmerFlags[i] ? farmerRadius : chickenRadius);
             }
             Shader.SetGlobalVectorArray(Positions, positions);
             Shader.SetGlobalInt(Count, filled);
