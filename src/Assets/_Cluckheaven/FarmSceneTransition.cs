@@ -12,7 +12,7 @@ namespace Meltatix
         PanelSettings panel;
         VisualElement veil;
         Label caption;
-        float originalScale;
+        float originalTimeScale;
         bool ownsPause;
 
         public static bool Busy { get; private set; }
@@ -32,7 +32,7 @@ namespace Meltatix
 
         IEnumerator Run(string scene, System.Action failed)
         {
-            originalScale = Time.timeScale;
+            originalTimeScale = Time.timeScale;
             ownsPause = true;
             Time.timeScale = 0f;
             panel = ScriptableObject.CreateInstance<PanelSettings>();
@@ -91,7 +91,7 @@ namespace Meltatix
 
         void OnDestroy()
         {
-            if (ownsPause) Time.timeScale = originalScale;
+            if (ownsPause) Time.timeScale = originalTimeScale;
             Busy = false;
             if (panel) Destroy(panel);
         }

@@ -55,8 +55,8 @@ namespace Meltatix
             crate = Clip("impactWood_light_000");
             grass = new AudioClip[4];
             wood = new AudioClip[2];
-            for (var i = 0; i < 4; i++) grass[i] = Clip("footstep_grass_00" + i);
-            for (var i = 0; i < 2; i++) wood[i] = Clip("footstep_wood_00" + i);
+            for (var i = 0; i < grass.Length; i++) grass[i] = Clip("footstep_grass_00" + i);
+            for (var i = 0; i < wood.Length; i++) wood[i] = Clip("footstep_wood_00" + i);
             voices = new AudioSource[8];
             for (var i = 0; i < voices.Length; i++)
             {

@@ -23,20 +23,20 @@ namespace Meltatix
             float sy = contentRect.height / 900f;
             Color ink = new Color32(58, 78, 52, 255);
             Color cream = new Color32(255, 250, 230, 255);
-            Color cc = new Color32(220, 163, 70, 255);
+            Color orange = new Color32(220, 163, 70, 255);
 
             // Smiling sun with sketched rays.
             Ellipse(1280f, 150f, 46f, 45f, new Color32(238, 205, 131, 255), p, sx, sy);
             Stroke(1280f, 150f, 46f, 45f, p, sx, sy);
             for (int i = 0; i < 11; i++)
             {
-                float r = i * Mathf.PI * 2f / 11f;
+                float angle = i * Mathf.PI * 2f / 11f;
                 Curve(
-                    1280f + Mathf.Cos(r) * 59f,
-                    150f + Mathf.Sin(r) * 59f,
-                    1280f + Mathf.Cos(r) * 78f,
-                    150f + Mathf.Sin(r) * 78f,
-                    cc,
+                    1280f + Mathf.Cos(angle) * 59f,
+                    150f + Mathf.Sin(angle) * 59f,
+                    1280f + Mathf.Cos(angle) * 78f,
+                    150f + Mathf.Sin(angle) * 78f,
+                    orange,
                     4f,
                     p,
                     sx,
@@ -110,10 +110,10 @@ namespace Meltatix
             Curve(1214f, 522f, 1450f, 518f, ink, 3f, p, sx, sy);
 
             // The central cream hen.
-            Line(780f, 448f, 775f, 478f, cc, 5f, p, sx, sy);
-            Line(817f, 449f, 825f, 478f, cc, 5f, p, sx, sy);
-            Line(775f, 478f, 760f, 478f, cc, 4f, p, sx, sy);
-            Line(825f, 478f, 840f, 478f, cc, 4f, p, sx, sy);
+            Line(780f, 448f, 775f, 478f, orange, 5f, p, sx, sy);
+            Line(817f, 449f, 825f, 478f, orange, 5f, p, sx, sy);
+            Line(775f, 478f, 760f, 478f, orange, 4f, p, sx, sy);
+            Line(825f, 478f, 840f, 478f, orange, 4f, p, sx, sy);
             Ellipse(797f, 405f, 66f, 49f, cream, p, sx, sy);
             Ellipse(838f, 364f, 31f, 38f, cream, p, sx, sy);
             p.fillColor = cream;
@@ -127,7 +127,7 @@ namespace Meltatix
             Ellipse(827f, 327f, 11f, 13f, new Color32(178, 83, 57, 255), p, sx, sy);
             Ellipse(843f, 325f, 11f, 15f, new Color32(178, 83, 57, 255), p, sx, sy);
             Ellipse(856f, 331f, 9f, 11f, new Color32(178, 83, 57, 255), p, sx, sy);
-            p.fillColor = cc;
+            p.fillColor = orange;
             p.BeginPath();
             p.MoveTo(Vec(863f, 357f, sx, sy));
             p.LineTo(Vec(887f, 367f, sx, sy));
@@ -175,12 +175,12 @@ namespace Meltatix
             {
                 float x = 1120 + i * 92;
                 float y = 810 - i * 12;
-                Ellipse(x, y, 24f, 19f, cc, p, sx, sy);
+                Ellipse(x, y, 24f, 19f, orange, p, sx, sy);
                 Stroke(x, y, 24f, 19f, p, sx, sy);
-                Ellipse(x + 18f, y - 17f, 13f, 15f, cc, p, sx, sy);
+                Ellipse(x + 18f, y - 17f, 13f, 15f, orange, p, sx, sy);
                 Stroke(x + 18f, y - 17f, 13f, 15f, p, sx, sy);
                 Ellipse(x + 22f, y - 20f, 2f, 3f, ink, p, sx, sy);
-                Curve(x + 30f, y - 18f, x + 40f, y - 12f, cc, 3f, p, sx, sy);
+                Curve(x + 30f, y - 18f, x + 40f, y - 12f, orange, 3f, p, sx, sy);
                 Curve(x - 8f, y + 17f, x - 10f, y + 29f, ink, 2f, p, sx, sy);
                 Curve(x + 9f, y + 18f, x + 13f, y + 28f, ink, 2f, p, sx, sy);
             }
@@ -254,8 +254,8 @@ namespace Meltatix
             for (int part = 0; part <= 40; part++)
             {
                 float angle = part * Mathf.PI / 20f;
-                float graph = 1f + 0.025f * Mathf.Sin(angle * 7f);
-                Vector2 point = Vec(x + Mathf.Cos(angle) * rx * graph, y + Mathf.Sin(angle) * ry * graph, sx, sy);
+                float wobble = 1f + 0.025f * Mathf.Sin(angle * 7f);
+                Vector2 point = Vec(x + Mathf.Cos(angle) * rx * wobble, y + Mathf.Sin(angle) * ry * wobble, sx, sy);
                 if (part == 0) p.MoveTo(point); else p.LineTo(point);
             }
             p.Stroke();
@@ -263,10 +263,10 @@ namespace Meltatix
 
         private static void Cloud(float x, float y, Painter2D p, float sx, float sy)
         {
-            Color32 ink = new Color32(58, 78, 52, 255), c = new Color32(255, 250, 230, 255);
-            Ellipse(x, y, 55f, 20f, c, p, sx, sy);
-            Ellipse(x - 22f, y - 15f, 25f, 24f, c, p, sx, sy);
-            Ellipse(x + 12f, y - 21f, 29f, 30f, c, p, sx, sy);
+            Color32 ink = new Color32(58, 78, 52, 255), cream = new Color32(255, 250, 230, 255);
+            Ellipse(x, y, 55f, 20f, cream, p, sx, sy);
+            Ellipse(x - 22f, y - 15f, 25f, 24f, cream, p, sx, sy);
+            Ellipse(x + 12f, y - 21f, 29f, 30f, cream, p, sx, sy);
             p.strokeColor = ink; p.lineWidth = 2f * sx;
             p.BeginPath();
             p.MoveTo(Vec(x - 55f, y, sx, sy));

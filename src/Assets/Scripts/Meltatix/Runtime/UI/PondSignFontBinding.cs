@@ -28,12 +28,12 @@ namespace Meltatix
 
         void Bind()
         {
-            var mesh = GetComponent<TextMesh>();
-            if (!mesh.font) return;
+            var textMesh = GetComponent<TextMesh>();
+            if (!textMesh.font) return;
             var renderer = GetComponent<Renderer>();
             block ??= new MaterialPropertyBlock();
             renderer.GetPropertyBlock(block);
-            block.SetTexture("_MainTex", mesh.font.material.mainTexture);
+            block.SetTexture("_MainTex", textMesh.font.material.mainTexture);
             renderer.SetPropertyBlock(block);
         }
     }
